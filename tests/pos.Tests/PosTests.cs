@@ -106,6 +106,7 @@ namespace pos.Tests
             var closedPort = FreePort();
             Assert.Contains("\"ReturnCode\":\"103\",\"ResultDesc\":\"Error Processing Payment:Connection refused\"", Pos("CREDIT SALE 12.5 0 1001", closedPort).Last());
             Assert.Equal("[[[{\"ReturnCode\":\"9999\",\"ResultCode\":\"9999\"}]]]", Pos("REPORTALL 0 0 0 0", closedPort).Single());
+            Assert.Equal("[[[{\"ReturnCode\":\"9999\",\"ResultCode\":\"9999\"}]]]", Pos("GETSIGNATURE 0 0 0 0", closedPort).Single());
         }
     }
 }

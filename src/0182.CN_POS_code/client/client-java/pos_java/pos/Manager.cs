@@ -17,7 +17,10 @@ namespace pos
             pg.ManageRequest = manageRequest;   
             POSLink.ProcessTransResult result = pg.ProcessTrans();
 
-            manageRequest.ConvertSigToPic(pg.ManageResponse.SigFileName, "PNG", pg.ManageResponse.SigFileName + ".png");
+            if (result.Code == ProcessTransResultCode.OK && null != pg.ManageResponse && !String.IsNullOrEmpty(pg.ManageResponse.SigFileName))
+            {
+                manageRequest.ConvertSigToPic(pg.ManageResponse.SigFileName, "PNG", pg.ManageResponse.SigFileName + ".png");
+            }
             Program.msgOut(pg.ManageResponse);
         }
 
