@@ -169,7 +169,7 @@ namespace pos
 
             //======================================================START=====================================================
 
-            if (result.Code == (ProcessTransResultCode)1)
+            if (result.Code == ProcessTransResultCode.OK)
             {
                 PaymentResponse pay = pg.PaymentResponse;
                 if (null != pay && null != pay.ResultCode)
@@ -189,7 +189,7 @@ namespace pos
                     Program.msgOut(resultMsg);
                 }
             }
-            else if (result.Code == (ProcessTransResultCode)2)
+            else if (result.Code == ProcessTransResultCode.TimeOut)
             {
                 RespPayment resultMsg = new RespPayment();
                 resultMsg.ReturnCode = "102";
