@@ -108,8 +108,7 @@ namespace pos
             }
             else
             {
-                string amount = Convert.ToString(Convert.ToDouble(req.Amount));
-                paymentRequest.Amount = amount;
+                paymentRequest.Amount = Convert.ToString(Convert.ToDouble(req.Amount));
             }
            
             paymentRequest.OrigRefNum = req.OrderNo; //if this transaction is a return a refund, then this para 'OrigRefNum' must pass value
@@ -160,8 +159,7 @@ namespace pos
             pg.PaymentRequest = paymentRequest;
 
             //create and start a POSLink's process to query the status of POSLink
-            ThreadStart ts = new ThreadStart(Run);
-            process = new Thread(ts);
+            process = new Thread(Run);
             process.IsBackground = true;
             process.Start();
 

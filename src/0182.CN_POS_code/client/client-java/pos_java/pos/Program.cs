@@ -130,8 +130,7 @@ namespace pos
                 }
                 else if (req.TenderType.Equals("GETSIGNATURE"))
                 {
-                    Manager m = new Manager();
-                    m.getSignature(req.Ip, req.Port, req.TimeOut); //gets the signature
+                    new Manager().getSignature(req.Ip, req.Port, req.TimeOut); //gets the signature
                 }
                 else
                 {
